@@ -23,7 +23,7 @@ namespace SafeIOConfigurator.DataModels
         /// <summary>
         /// Create a new feedback device configuration.
         /// </summary>
-        /// <param name="netName">Must be SafeLocalIO.</param>
+        /// <param name="netName">Must be FSoE.</param>
         /// <param name="device">Specify device.</param>
         /// <param name="signals">Specify signals.</param>
         public FeedbackDevice(NetTypeName netName, DeviceType device, Signals signals)
@@ -33,10 +33,10 @@ namespace SafeIOConfigurator.DataModels
             // own signal reference and the original configuration for export.
             this.signals = signals;
 
-            if(netName != NetTypeName.SafeLocalIO)
+            if(netName != NetTypeName.FSoE)
             {
                 // Thrown only after the base constructor has run.
-                throw new ArgumentException("Expected SafeLocalIO device");
+                throw new ArgumentException("Expected FSoE device");
             }
 
             // Always forced read-only and hidden, whatever the configuration says.
@@ -85,7 +85,7 @@ namespace SafeIOConfigurator.DataModels
 
             return new NetType()
             {
-                name = NetTypeName.SafeLocalIO,
+                name = NetTypeName.FSoE,
                 Device = new DeviceType[] { d }
             };
         }

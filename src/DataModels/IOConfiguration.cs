@@ -385,7 +385,7 @@ namespace SafeIOConfigurator.DataModels
         /// </summary>
         private void LoadGlobalSignals(SiosCfgType sIOS_Cfg)
         {
-            var signals = sIOS_Cfg?.Items.OfType<Signal>();
+            var signals = sIOS_Cfg?.Items.OfType<VisualSafeMove2Configurations.Versions.Latest.Signal>();
             if (signals != null)
             {
                 foreach (var signal in signals)

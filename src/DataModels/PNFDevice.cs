@@ -6,7 +6,7 @@ namespace SafeIOConfigurator.DataModels
     using VisualSafeMove2Configurations.Versions.Latest;
 
     /// <summary>
-    /// platinum network devices.
+    /// PROFIsafe network devices.
     /// </summary>
     public class PNFDevice : Device
     {
@@ -66,7 +66,7 @@ namespace SafeIOConfigurator.DataModels
         public PNFDevice(NetTypeName netName, DeviceType device, Signals signals) : base(netName, device, signals)
         {
             // Checked after the base constructor has already loaded the configuration.
-            if(netName != NetTypeName.PlatinumNetworkIO) { throw new ArgumentException("Expected PNFDevice"); }
+            if(netName != NetTypeName.PROFIsafe) { throw new ArgumentException("Expected PNFDevice"); }
             DeviceType = device;
         }
 
@@ -92,7 +92,7 @@ namespace SafeIOConfigurator.DataModels
 
             return new NetType()
             {
-                name = NetTypeName.PlatinumNetworkIO,
+                name = NetTypeName.PROFIsafe,
                 Device = new DeviceType[] { d }
             };
         }

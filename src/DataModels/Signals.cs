@@ -77,7 +77,7 @@ namespace SafeIOConfigurator.DataModels
         }
         
         
-        public Signal GetOrCreate(string name, int defaultValue, bool isVisible, bool isReadOnly, bool isProtected, ISignalSubscriber subscriber = null, bool overrideExistingSignal = false)
+        public Signal GetOrCreate(string name, int defaultValue = 0, bool isVisible = true, bool isReadOnly = false, bool isProtected = false, ISignalSubscriber subscriber = null, bool overrideExistingSignal = false)
         {
             Signal signal = null;
             TryGetSignal(name, out signal);

@@ -1,4 +1,3 @@
-using ABB.Robotics.RobotStudio.Stations;
 using System.Collections.Generic;
 using System.Linq;
 using VisualSafeMove2Configurations.Versions.Latest;

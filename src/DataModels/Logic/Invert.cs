@@ -9,7 +9,7 @@ namespace SafeIOConfigurator.DataModels.Logic
     /// </summary>
     public class Invert : LogicOperatorBase
     {
-        protected override OperatorTypeOper Operand => OperatorTypeOper.Not;
+        protected override OperatorTypeOper Operand => OperatorTypeOper.INVERT;
 
         public Invert(IEnumerable<ILogicOperator> actuators) : base(actuators)
         {

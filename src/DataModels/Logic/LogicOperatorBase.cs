@@ -79,7 +79,7 @@ namespace SafeIOConfigurator.DataModels.Logic
         /// </summary>
         public virtual IEnumerable<OperationType> GetXML(SerializationContext context, IEnumerable<string> resultants, string prefix = "")
         {
-            if (Operand == OperatorTypeOper.Copy)
+            if (Operand == OperatorTypeOper.COPY)
             {
                 throw new InvalidOperationException("This method does not handle COPY operator, implement COPY must override this method");
             }
@@ -107,10 +107,10 @@ namespace SafeIOConfigurator.DataModels.Logic
                 }
             }
 
-            if (Operand != OperatorTypeOper.Equal)
+            if (Operand != OperatorTypeOper.EDGE)
             {
-                // We must not sort actuators for the Equal-operator
-                // or the results get inverted
+                // We must not sort actuators for the EDGE operator: trigger and reset are
+                // positional, so sorting could swap them
                 actuatorNames.Sort();
             }
 

@@ -10,7 +10,7 @@ namespace SafeIOConfigurator.DataModels.Logic
     /// </summary>
     public class Or : LogicOperatorBase
     {
-        protected override OperatorTypeOper Operand => OperatorTypeOper.Or;
+        protected override OperatorTypeOper Operand => OperatorTypeOper.OR;
 
         public Or(IEnumerable<ILogicOperator> actuators) : base(actuators)
         {

@@ -9,7 +9,7 @@ namespace SafeIOConfigurator.DataModels.Logic
     /// </summary>
     public class Xor : LogicOperatorBase
     {
-        protected override OperatorTypeOper Operand => OperatorTypeOper.Xor;
+        protected override OperatorTypeOper Operand => OperatorTypeOper.XOR;
 
         public Xor(IEnumerable<ILogicOperator> actuators) : base(actuators)
         {
