@@ -1,6 +1,5 @@
 using ActiproSoftware.Text.Parsing.LLParser;
 using ActiproSoftware.Text.Parsing.LLParser.Implementation;
-using ActiproSoftware.Text.Parsing.LLParser.Tree.Implementation;
 using VisualSafeMoveCommon.GUI.Translation;
 
 namespace SafeIOConfigurator.GUI.Controls.LogicExpressionEditor

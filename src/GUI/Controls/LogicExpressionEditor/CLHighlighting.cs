@@ -8,7 +8,6 @@ using System.Windows.Media;
 using ActiproSoftware.Text;
 using ActiproSoftware.Text.Lexing.Implementation;
 using ActiproSoftware.Text.Lexing;
-using ActiproSoftware.Text.RegularExpressions;
 
 using ActiproSoftware.Windows.Controls.SyntaxEditor.Highlighting;
 using ActiproSoftware.Windows.Controls.SyntaxEditor.Highlighting.Implementation;
