@@ -42,13 +42,13 @@ namespace SafeIOConfigurator.GUI.ViewModels
             set { selectedExpression = value; RaisePropertyChanged("SelectedExpression"); }
         }
 
-        public DataModels.Logic.SignalLayer SignalLayer { get; private set; }
+        public SignalLayer SignalLayer { get; private set; }
 
         public bool HasErrors { get { return expressionsDataModel.Any(expr => expr.HasErrors); } }
         public string Errors { get { return string.Join(Environment.NewLine, expressionsDataModel.Where(e => e.HasErrors).Select(e => e.Errors)); } }
         public SignalsViewModel Signals { get; private set; }
 
-        public LogicExpressionCollection(IUndoableObject undoRedoParent, NotificationList<DataModels.Logic.LogicExpression> expressions, SignalsViewModel signals, DataModels.Logic.SignalLayer signalLayer)
+        public LogicExpressionCollection(IUndoableObject undoRedoParent, NotificationList<DataModels.Logic.LogicExpression> expressions, SignalsViewModel signals, SignalLayer signalLayer)
             : base(undoRedoParent)
         {
             this.SignalLayer = signalLayer;

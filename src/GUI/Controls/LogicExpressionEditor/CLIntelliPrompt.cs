@@ -14,16 +14,12 @@ using System.Windows.Controls;
 using ActiproSoftware.Text.Implementation;
 using System.Windows.Media;
 using ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implementation;
-using SafeIOConfigurator.DataModels.Internal;
 using SafeIOConfigurator.DataModels;
 using SafeIOConfigurator.DataModels.Logic;
 using VisualSafeMoveCommon.GUI.Translation;
 using VisualSafeMoveCommon.GUI;
-using VisualSafeMoveCommon.DataModels;
-using SafeIOConfigurator.GUI.Windows.Dialogs;
 using System.Windows;
 using ABB.Robotics.RobotStudio.Diagnostics;
-using SafeIOConfigurator.GUI.Controls.IOTree;
 using System.ComponentModel;
 using ABB.Robotics.RobotStudio;
 

@@ -371,7 +371,7 @@ namespace SafeIOConfigurator.GUI.Controls.SignalComboBox
                 {
                     // The signal passed third stays enabled even when CanSubscribe rejects it, so
                     // the current choice remains selectable.
-                    return signalViewModel.SignalDataModel.CanSubscribe(signalSubscriber) == SignalIOValidator.SubscribeResult.Valid || signalViewModel == compareSignal;
+                    return signalViewModel.SignalDataModel.CanSubscribe(signalSubscriber) == CanSubscribeToSignalResult.Allowed || signalViewModel == compareSignal;
                 }
                 IAdditionalItemSignalComboBox additionalItemSignalComboBox = values[0] as IAdditionalItemSignalComboBox;
 

@@ -2,6 +2,7 @@ using VisualSafeMove2Configurations.Versions.Latest;
 using VisualSafeMove2Common.GUI.ViewModels;
 using VisualSafeMove2Common.UndoRedo;
 using SafeIOConfigurator.DataModels;
+using Signal = SafeIOConfigurator.DataModels.Signal;
 
 namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
 {

@@ -128,7 +128,7 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
                         // marks the paste as partly failed.
                         var result = sig.CanSubscribe(signal.SignalSubscriber);
 
-                        if(result != CanSubscribeToSignalResult.Success)
+                        if(result != CanSubscribeToSignalResult.Allowed)
                         {
                             Logger.AddMessage(new LogMessage(string.Format(TranslatableStrings.Instance.ERROR_UnableToPasteSignal_Format,
                                                              ErrorMessageHelper.CanSubscribeToErrorMessage(result, pasteItem.Name)) ,

@@ -31,13 +31,13 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
             // Offsets run from 0 to MaxInputSignals - 1; a maximum of 0 gives an empty list.
             for(var i = 0; i < device.MaxInputSignals; i++)
             {
-                inputSignals.Add(new DeviceSignalViewModel(device, i, VisualSafeMove2Configurations.Versions.Latest.SignalDirection.Input, signals));
+                inputSignals.Add(new DeviceSignalViewModel(device, i, VisualSafeMove2Configurations.Versions.Latest.SignalDirection.In, signals));
             }
 
             var outputSignals = new List<DeviceSignalViewModel>();
             for (var i = 0; i < device.MaxOutputSignals; i++)
             {
-                outputSignals.Add(new DeviceSignalViewModel(device, i, VisualSafeMove2Configurations.Versions.Latest.SignalDirection.Output, signals));
+                outputSignals.Add(new DeviceSignalViewModel(device, i, VisualSafeMove2Configurations.Versions.Latest.SignalDirection.Out, signals));
             }
 
             // Both lists share the same Signals model, so pasting in one can remove a signal the

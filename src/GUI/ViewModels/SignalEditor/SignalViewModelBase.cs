@@ -179,7 +179,7 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
       Signal signal;
       // If a signal with that name exists but this subscriber cannot join it, the current signal
       // is kept unchanged.
-      if ( this.Signals.TryGetSignal(name, out signal) && signal.CanSubscribe(this.SignalSubscriber) != Signal.Status.Ok )
+      if ( this.Signals.TryGetSignal(name, out signal) && signal.CanSubscribe(this.SignalSubscriber) != CanSubscribeToSignalResult.Allowed )
         return;
       // Detach from the old signal first, so it no longer raises events into this view model.
       this.UnregisterSubscription();
@@ -365,8 +365,9 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
     protected virtual bool IsSignalValid(string name, out string error)
     {
       error = string.Empty;
-      // Empty and unchanged names pass. Later checks overwrite earlier messages, so an invalid
-      // RAPID name is reported over a duplicate or writer clash.
+      // Empty and unchanged names pass. An existing name is valid here, since committing it
+      // merges the two signals, unless both have a writer. Later checks overwrite earlier
+      // messages, so an invalid RAPID name is reported over a writer clash.
       if ( string.IsNullOrEmpty(name) )
         return true;
       if ( (this.SignalDataModel != null ? this.SignalDataModel.Name : "") == name )
@@ -374,8 +375,6 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
       Signal signal;
       if ( this.SignalSubscriber != null && this.SignalSubscriber.IsWriter && (this.Signals.TryGetSignal(name, out signal) && signal.HasWriter) )
         error = TranslatableStrings.Instance.ERROR_SignalAlreadyHasAWriter;
-      if ( this.Signals.Contains(name) )
-        error = TranslatableStrings.Instance.MESSAGE_SignalNameAlreadyExists;
       if ( !RapidLanguageUtils.IsValidRapidName(name) )
         error = TranslatableStrings.Instance.ERROR_InvalidRAPIDName;
       return string.IsNullOrEmpty(error);
