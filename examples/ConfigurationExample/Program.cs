@@ -41,7 +41,9 @@ namespace ConfigurationExample
             }
 
             var report = Console.Error;
-            foreach (var device in configuration.Devices)
+            // Only visible devices are listed, as in the editors; the hidden FSoE feedback device
+            // loads nothing.
+            foreach (var device in configuration.Devices.Where(d => d.IsVisible))
             {
                 report.WriteLine($"Device {device.Name} on {device.NetName}");
                 report.WriteLine("  modules: " + string.Join(", ", device.Modules.Select(m => m.Type + " (" + m.Description + ")")));

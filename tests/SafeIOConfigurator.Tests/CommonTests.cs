@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.ComponentModel;
 using System.Linq;
 using RobotStudio.API.Core;
 using SafeIOConfigurator.DataModels;
@@ -52,19 +54,20 @@ namespace SafeIOConfigurator.Tests
         public void UndoAndRedoRestoreListItemsAndUndoablePropertiesInSteps()
         {
             var owner = new Owner { Name = "a" };
-            var list = new UndoableNotificationList<string>(owner, 10, true);
+            var list = new UndoableNotificationList<Owner>(owner, 10, true);
+            Owner x = new Owner(), y = new Owner(), z = new Owner();
 
             UndoRedoHelper.PerformActionWithUndo("add", () =>
             {
-                list.Add("x");
+                list.Add(x);
                 using (new UndoRedoScope("inner", true))
                 {
-                    list.Add("y");
+                    list.Add(y);
                 }
             });
             using (new SuspendUndoRedoGuard(owner))
             {
-                list.Add("z");
+                list.Add(z);
             }
             using (new UndoRedoScope("rename", true))
             {
@@ -73,16 +76,19 @@ namespace SafeIOConfigurator.Tests
             }
 
             Assert.True(UndoHistory.Undo());
-            Assert.Equal("a", owner.Name);
+            Assert.Equal("a", owner.CommittedName);
             Assert.True(UndoHistory.Undo());
-            Assert.Equal(new[] { "z" }, list);
+            Assert.Equal(new[] { z }, list);
             Assert.True(UndoHistory.Redo());
-            Assert.Equal(new[] { "x", "y", "z" }, list);
+            Assert.Equal(new[] { x, y, z }, list);
             Assert.True(UndoHistory.Redo());
             Assert.Equal("b", owner.Name);
+
+            list.Remove(y);
+            Assert.True(y.TakenOut);
         }
 
-        private class Owner : UndoableViewModelBase
+        private class Owner : UndoableViewModelBase, IEditableObject, IUndoableCollectionItem
         {
             public Owner() : base(null)
             {
@@ -90,6 +96,28 @@ namespace SafeIOConfigurator.Tests
 
             [Undoable]
             public string Name { get; set; }
+
+            // The name an edit last committed, and whether the list last told this item it was
+            // taken out.
+            public string CommittedName { get; private set; }
+
+            public bool TakenOut { get; private set; }
+
+            public INotifyCollectionChanged ContainingCollection { get; set; }
+
+            public void OnUndoRedoRemovedFromCollection() => TakenOut = true;
+
+            public void OnUndoRedoReInsertedIntoCollection() => TakenOut = false;
+
+            public void BeginEdit()
+            {
+            }
+
+            public void EndEdit() => CommittedName = Name;
+
+            public void CancelEdit()
+            {
+            }
         }
     }
 }

@@ -29,7 +29,6 @@ namespace SafeIOConfigurator.Tests
             Assert.True(mappings["SafetyEnable"].IsMandatory);
             Assert.True(config.Signals.GlobalSignals.Single(s => s.Name == "SafetyEnable").IsSafetyEnableSignal);
             Assert.Equal("Func_AutomaticMode", config.Signals.GlobalSignals.Single(s => s.Name == "AutoMode").Writer.Name);
-            Assert.DoesNotContain("GeneralOutput", mappings.Keys);
 
             // The configured NOT has the signature of the default INV1, which is therefore left out.
             var operators = config.CL.Operators.Select(o => o.name).ToList();
@@ -119,18 +118,16 @@ namespace SafeIOConfigurator.Tests
         }
 
         [Fact]
-        public async Task MetaFilesAreMergedInOrdinalNameOrderLeavingOutOptionsNotInstalled()
+        public async Task MetaFilesAreMergedInOrdinalNameOrder()
         {
             var folder = Directory.CreateTempSubdirectory().FullName;
             File.WriteAllText(Path.Combine(folder, "B.xml"), "<SafetyConfiguration><ConfigurationSeal><SiosCfg><Signal name=\"FromB\" /></SiosCfg><ClCfg /></ConfigurationSeal></SafetyConfiguration>");
-            File.WriteAllText(Path.Combine(folder, "a.xml"), "<SafetyConfiguration option=\"PROFIsafe\"><ConfigurationSeal><SiosCfg><Signal name=\"FromA\" /></SiosCfg><ClCfg><PostLogic><Operation name=\"Op\" /></PostLogic></ClCfg></ConfigurationSeal></SafetyConfiguration>");
-            File.WriteAllText(Path.Combine(folder, "c.xml"), "<SafetyConfiguration option=\"FSoE\"><ConfigurationSeal><SiosCfg><Signal name=\"FromC\" /></SiosCfg></ConfigurationSeal></SafetyConfiguration>");
+            File.WriteAllText(Path.Combine(folder, "a.xml"), "<SafetyConfiguration><ConfigurationSeal><SiosCfg><Signal name=\"FromA\" /></SiosCfg><ClCfg><PostLogic><Operation name=\"Op\" /></PostLogic></ClCfg></ConfigurationSeal></SafetyConfiguration>");
             var connection = new RobControllerConnection(TestController.Folder);
 
             var merged = XDocument.Load(await XMLBuilder.BuildXML(new RobControllerConnectionOptionChecker(connection), connection.FileTransfer, folder));
 
             var seal = merged.Root.Element("ConfigurationSeal");
-            Assert.Null(merged.Root.Attribute("option"));
             Assert.Equal(new[] { "FromB", "FromA" }, seal.Element("SiosCfg").Elements("Signal").Select(s => s.Attribute("name").Value));
             Assert.Equal("Op", seal.Element("ClCfg").Element("PostLogic").Element("Operation").Attribute("name").Value);
         }

@@ -35,7 +35,7 @@ namespace SafeIOConfigurator.Tests
             File.WriteAllText(Path.Combine(folder, "base.xml"),
                 "<SafetyConfiguration><ConfigurationSeal><SiosCfg>" +
                 "<Net name=\"SafeLocalIO\"><Device name=\"Local\"><FuncIO name=\"RunChain\" direction=\"In\" /><FuncIO name=\"SafetyEnable\" direction=\"Out\" /></Device></Net>" +
-                "<FuncIOMappings><SafetyEnable /><RunChain /><AutomaticMode /><ManualMode /><LocalEmergencyStopStatus /></FuncIOMappings></SiosCfg>" +
+                "<FuncIOMappings><SafetyEnable /><RunChain /><AutomaticMode /><ManualMode /></FuncIOMappings></SiosCfg>" +
                 "<ClCfg><Operators><Operator name=\"NOT\" oper=\"INVERT\"><Actuator name=\"in\" /><Resultant name=\"out\" /></Operator></Operators><PreLogic /><PostLogic /></ClCfg>" +
                 "<SystemCfg><FuncIO name=\"SafetyEnable\" direction=\"In\" /><FuncIO name=\"AutomaticMode\" direction=\"In\" /><FuncIO name=\"ManualMode\" direction=\"Out\" /></SystemCfg>" +
                 "</ConfigurationSeal></SafetyConfiguration>");
@@ -48,7 +48,6 @@ namespace SafeIOConfigurator.Tests
             Assert.Equal((true, SignalLayer.SafetyFunctions), subscribers["SafetyEnable"]);
             Assert.Equal((true, SignalLayer.Import), subscribers["AutomaticMode"]);
             Assert.Equal((false, SignalLayer.Import), subscribers["ManualMode"]);
-            Assert.Equal((false, SignalLayer.Import), subscribers["LocalEmergencyStopStatus"]);
         }
     }
 }

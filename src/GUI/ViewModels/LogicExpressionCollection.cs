@@ -58,7 +58,11 @@ namespace SafeIOConfigurator.GUI.ViewModels
             // initial view models are not added back into the data list they came from.
             Expressions = new UndoableNotificationList<Logic.LogicExpressionViewModel>(this, 100, true);
 
-            Add(expressions);
+            // Filling the list from the data model is no edit, so nothing is recorded for undo.
+            using (new SuspendUndoRedoGuard(this))
+            {
+                Add(expressions);
+            }
 
             // Mirrors every view-model addition, including undo and redo, into the data list and
             // refreshes the error summary.

@@ -18,8 +18,8 @@ namespace VisualSafeMove2Common.UndoRedo
     }
 
     /// <summary>
-    /// An item of an <see cref="UndoableNotificationList{T}"/> that is told when undo or redo
-    /// takes it out of the list or puts it back.
+    /// An item of an <see cref="UndoableNotificationList{T}"/> that is told when it is removed,
+    /// and when undo or redo takes it out of the list or puts it back.
     /// </summary>
     public interface IUndoableCollectionItem
     {

@@ -38,6 +38,7 @@ namespace VisualSafeMove2Common.UndoRedo
                 return false;
             }
             SetContainingCollection(item, false);
+            (item as IUndoableCollectionItem)?.OnUndoRedoRemovedFromCollection();
             parent.AddUndoChange(new ItemChange(this, item, index, false));
             return true;
         }

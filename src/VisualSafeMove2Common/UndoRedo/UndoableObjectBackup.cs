@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
 using RobotStudio.API.Core;
@@ -51,13 +52,18 @@ namespace VisualSafeMove2Common.UndoRedo
 
         private void WriteValues(object[] values, bool redo)
         {
+            // An editable object takes the values as one edit, so its EndEdit commits them
+            // together, in its own order.
+            var editable = obj as IEditableObject;
             obj.OnUndoRedoBegin(redo);
             try
             {
+                editable?.BeginEdit();
                 for (int i = 0; i < properties.Length; i++)
                 {
                     properties[i].SetValue(obj, values[i]);
                 }
+                editable?.EndEdit();
             }
             finally
             {
