@@ -33,12 +33,11 @@ namespace VisualSafeMove2Common.UndoRedo
         public override bool Remove(T item)
         {
             int index = IndexOf(item);
-            if (!base.Remove(item))
+            if (index < 0)
             {
                 return false;
             }
-            SetContainingCollection(item, false);
-            (item as IUndoableCollectionItem)?.OnUndoRedoRemovedFromCollection();
+            TakeOut(item);
             parent.AddUndoChange(new ItemChange(this, item, index, false));
             return true;
         }
