@@ -124,8 +124,10 @@ namespace SafeIOConfigurator.DataModels
             PreLogic = new NotificationList<LogicExpression>(100, true);
             PostLogic = new NotificationList<LogicExpression>(100, true);
 
-            // Only PostLogic is hooked. HasErrors and Errors notifications therefore follow
-            // additions, removals and error changes of PostLogic expressions.
+            // Both lists are hooked, so HasErrors and Errors notifications follow additions,
+            // removals and error changes of PreLogic and PostLogic expressions.
+            PreLogic.Added += LogicExpression_Added;
+            PreLogic.Removed += LogicExpression_Removed;
             PostLogic.Added += LogicExpression_Added;
             PostLogic.Removed += LogicExpression_Removed;
         }

@@ -139,9 +139,10 @@ namespace SafeIOConfigurator.DataModels
                         ModuleType type = ModuleType.Input;
                         // An earlier module covering the same direction is replaced unless it is
                         // read-only. In that case `continue` skips the whole new module, so it is
-                        // not added.
+                        // not added. A read-only output module is checked here too, before the
+                        // input module is removed, so a skipped module removes nothing.
                         var oldModule = _modules.FirstOrDefault(m => m.Type.HasFlag(type));
-                        if (oldModule != null && oldModule.IsReadOnly) { continue; } else if(oldModule != null) { _modules.Remove(oldModule); }
+                        if ((oldModule != null && oldModule.IsReadOnly) || (module.outputSize > 0 && _modules.Any(m => m.Type.HasFlag(ModuleType.Output) && m.IsReadOnly))) { continue; } else if(oldModule != null) { _modules.Remove(oldModule); }
                     }
                     if (module.outputSize > 0)
                     {

@@ -164,7 +164,7 @@ namespace SafeIOConfigurator.DataModels
 
                 if (HasWriter)
                 {
-                    res += Writer.Name;
+                    res += Writer.Name + (HasReader ? "," : "");
                 }
 
                 res += string.Join(",", Readers.Select(r => r.Name));
@@ -302,9 +302,11 @@ namespace SafeIOConfigurator.DataModels
             }
 
             // CanSubscribe only lets a writer through when there is no writer or it equals the
-            // current one, so this never displaces a different writer.
+            // current one, so this never displaces a different writer. The current writer
+            // registered again is already attached, so nothing changes.
             if (subscriber.IsWriter)
             {
+                if (ReferenceEquals(Writer, subscriber)) { return true; }
                 Writer = subscriber;
                 subscriber.PropertyChanged += Subscriber_PropertyChanged;
                 SubscriberAdded(this, new SubscriberAddedEventArgs(subscriber));
@@ -383,7 +385,7 @@ namespace SafeIOConfigurator.DataModels
         private void Subscriber_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             RaisePropertyChanged(nameof(Writer));
-            RaisePropertyChanged("Reader");
+            RaisePropertyChanged(nameof(Readers));
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -15,12 +16,12 @@ namespace SafeIOConfigurator.DataModels
 
         public SignalSerializationContext(Signals signals)
         {
-            internalSignals = new Dictionary<string, VisualSafeMove2Configurations.Versions.Latest.Signal>();
-            this.signals = new Dictionary<string, Signal>();
+            internalSignals = new Dictionary<string, VisualSafeMove2Configurations.Versions.Latest.Signal>(StringComparer.InvariantCultureIgnoreCase);
+            this.signals = new Dictionary<string, Signal>(StringComparer.InvariantCultureIgnoreCase);
             foreach (var signal in signals.Items)
             {
-                // Dictionary.Add throws on a duplicate key. Keys here are case-sensitive, while
-                // Signals lookups ignore case.
+                // Dictionary.Add throws on a duplicate key. Keys here ignore case, as Signals
+                // lookups do, so an internal name never differs from another only by case.
                 this.signals.Add(signal.Name, signal);
             }
         }

@@ -1,5 +1,7 @@
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using RobotStudio.Services.RobApi;
 using SafeIOConfigurator.DataModels;
 using VisualSafeMove2Configurations.Versions.Latest;
 using Xunit;
@@ -29,6 +31,21 @@ namespace SafeIOConfigurator.Tests
             Assert.Equal(new[] { "InputModule", "OutputModule" }, device.GetXML().Device.Single().Module.Select(m => m.name));
             device.UseCombinedInputOutputModule = true;
             Assert.Same(combined, device.Modules.Single());
+        }
+
+        [Fact]
+        public async Task AReadOnlyModuleKeepsASavedModuleOfTheSameDirectionOut()
+        {
+            var folder = TestController.CopyWithOptions("PROFIsafe");
+            var meta = Path.Combine(folder, "RELEASE", "options", "sc", "metaCfg", "profisafe.xml");
+            File.WriteAllText(meta, File.ReadAllText(meta).Replace("name=\"OutputModule\"", "name=\"OutputModule\" readonly=\"true\""));
+            var saved = TestController.Saved("<Net name=\"PROFIsafe\"><Device name=\"PROFIsafeDevice\" inSizeBits=\"8\" outSizeBits=\"8\">" +
+                "<Module name=\"InputOutputModule\" slot=\"3\" inputSize=\"8\" outputSize=\"8\" /></Device></Net>");
+
+            var config = await IOConfiguration.LoadConfiguration(new RobControllerConnection(folder), saved);
+
+            var device = config.Devices.OfType<PNFDevice>().Single();
+            Assert.Equal(new[] { "InputModule", "OutputModule" }, device.GetXML().Device.Single().Module.Select(m => m.name));
         }
 
         [Fact]

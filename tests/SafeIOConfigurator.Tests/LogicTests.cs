@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using SafeIOConfigurator.DataModels;
@@ -14,11 +15,18 @@ namespace SafeIOConfigurator.Tests
             var config = await TestController.CreateNew();
             var signals = config.Signals;
             signals.GetOrCreate("Lamp");
+            var changed = new List<string>();
+            config.CL.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
 
             // PSIn1 is written by the PROFIsafe device, and Missing does not exist.
             config.CL.PreLogic.Add(TestController.Expression(signals, SignalLayer.PreLogic, "PSIn1", new SignalOp("AlwaysOn", signals)));
+            Assert.Contains("HasErrors", changed);
             var lamp = TestController.Expression(signals, SignalLayer.PostLogic, "Lamp", new And(TestController.Ops(signals, "Missing", "AlwaysOn")));
             config.CL.PostLogic.Add(lamp);
+            // A pasted copy tells of its own error changes.
+            var copy = lamp.Clone(SignalLayer.PostLogic);
+            var copyChanged = new List<string>();
+            copy.PropertyChanged += (s, e) => copyChanged.Add(e.PropertyName);
 
             Assert.True(config.HasErrors);
             Assert.Contains("Signal 'PSIn1' already has a writer.", config.Errors);
@@ -27,6 +35,7 @@ namespace SafeIOConfigurator.Tests
             signals.GetOrCreate("Missing");
 
             Assert.False(lamp.HasErrors);
+            Assert.Contains("HasErrors", copyChanged);
             Assert.DoesNotContain("Missing", config.Errors);
             Assert.True(signals.TryGetSignal("Missing", out var missing));
             Assert.Equal("PostCL_Lamp", missing.Readers.Single().Name);

@@ -38,7 +38,7 @@ namespace SafeIOConfigurator.DataModels.Logic
         protected LogicOperatorBase(IEnumerable<ILogicOperator> actuators)
         {
             Actuators = actuators.ToList();
-            foreach (var actuator in actuators)
+            foreach (var actuator in Actuators)
             {
                 actuator.PropertyChanged += actuator_PropertyChanged;
             }
@@ -60,6 +60,12 @@ namespace SafeIOConfigurator.DataModels.Logic
             {
                 if (actuator.GetType() == type)
                 {
+                    // The spliced children now report their changes to this operator.
+                    actuator.PropertyChanged -= actuator_PropertyChanged;
+                    foreach (var child in actuator.Actuators)
+                    {
+                        child.PropertyChanged += actuator_PropertyChanged;
+                    }
                     newActuators.AddRange(actuator.Actuators);
                 }
                 else
