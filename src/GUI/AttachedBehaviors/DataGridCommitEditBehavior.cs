@@ -90,7 +90,7 @@ namespace SafeIOConfigurator.GUI.AttachedBehaviors
                             // A cell that is not realized (for example with column virtualization)
                             // is scrolled into view so that its container is generated before the
                             // second lookup.
-                            dataGrid.ScrollIntoView(r, column);
+                            dataGrid.ScrollIntoView(r.Item, column);
                             cell = (DataGridCell) presenter.ItemContainerGenerator.ContainerFromIndex(
                                 column.DisplayIndex);
                         }

@@ -25,8 +25,7 @@ namespace SafeIOConfigurator.GUI.AttachedBehaviors
 
         /// <summary>
         /// Weak references let tracked grids be collected; each WeakReference is a distinct object,
-        /// so setting the property again on the same grid adds another entry rather than a
-        /// duplicate being rejected.
+        /// so a grid's entry is removed before the property adds it again.
         /// </summary>
         public static HashSet<System.WeakReference<DataGrid>> dataGrids = new HashSet<System.WeakReference<DataGrid>>();
 
@@ -56,9 +55,10 @@ namespace SafeIOConfigurator.GUI.AttachedBehaviors
             // Only DataGrids are tracked.
             if (depObj is DataGrid dataGrid)
             {
-                // A grid is added whenever the property changes, including to false, and nothing
-                // removes it except its collection.
-                dataGrids.Add(new System.WeakReference<DataGrid>(dataGrid));
+                // A grid is tracked once while the property is true, and not while it is false.
+                dataGrids.RemoveWhere(r => r.TryGetTarget(out var tracked) && tracked == dataGrid);
+                if ((bool)e.NewValue)
+                    dataGrids.Add(new System.WeakReference<DataGrid>(dataGrid));
             }
         }
 

@@ -58,9 +58,11 @@ namespace SafeIOConfigurator.GUI.AttachedBehaviors
         {
             if (depObj is DataGrid dg)
             {
-                // The handler is added on every change, including to false, and never removed;
-                // setting the property repeatedly attaches it more than once.
-                dg.PreviewKeyDown += dataGrid_PreviewKeyDown;
+                // The handler is removed first, so it is attached once while the property is true
+                // and not at all while it is false.
+                dg.PreviewKeyDown -= dataGrid_PreviewKeyDown;
+                if ((bool)e.NewValue)
+                    dg.PreviewKeyDown += dataGrid_PreviewKeyDown;
             }
         }
 

@@ -14,7 +14,7 @@ namespace SafeIOConfigurator.GUI.AttachedBehaviors
             DependencyProperty.RegisterAttached(
                 "SelectAllOnFocus",
                 typeof(bool),
-                typeof(ScrollViewerOverrideChildrenScrollingBehavior),
+                typeof(TextBoxSelectAllOnFocusBehavior),
                 new PropertyMetadata(false, OnSelectAllOnFocusChanged));
         
         #endregion

@@ -124,9 +124,9 @@ namespace SafeIOConfigurator.GUI.ViewModels
                 TranslatableStrings.Instance.UNDO_LogicalExpression_Added,
                 () => Expressions.Add(newExprVM)
                 );
-            // The handler is attached to the view model here, but in Add it is attached to the
-            // data model; removal only detaches from the view model.
-            newExprVM.PropertyChanged += LogicExpression_PropertyChanged;
+            // As in Add, the handler is attached to the data model, so it stays attached when a
+            // removal is undone.
+            newExpr.PropertyChanged += LogicExpression_PropertyChanged;
 
             // Assumes Expressions.Add appends, so the pasted item is the last one.
             SelectedExpression = Expressions.Last();
@@ -159,7 +159,7 @@ namespace SafeIOConfigurator.GUI.ViewModels
                 TranslatableStrings.Instance.UNDO_LogicalExpression_Added,
                 () => Expressions.Add(newExprVM)
                 );
-            newExprVM.PropertyChanged += LogicExpression_PropertyChanged;
+            newExpr.PropertyChanged += LogicExpression_PropertyChanged;
 
             SelectedExpression = Expressions.Last();
 

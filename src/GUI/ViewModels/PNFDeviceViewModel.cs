@@ -28,6 +28,7 @@ namespace SafeIOConfigurator.GUI.ViewModels
                 {
                     Modules.Add(new ModuleViewModel(module));
                 }
+                RaisePropertyChanged(nameof(UseCombinedInputOutputModule));
             }
         }
 

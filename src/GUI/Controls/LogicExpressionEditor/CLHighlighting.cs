@@ -201,8 +201,8 @@ namespace SafeIOConfigurator.GUI.Controls.LogicExpressionEditor
         public int GetNextToken(ITextBufferReader reader)
         {
             // Helper for callers that only need the token id, always lexing from the default
-            // state.
-            return this.GetNextToken(reader, _lexicalStates[0]).LexerData.TokenId;
+            // state. A character that matches no token has no lexer data and gives Invalid.
+            return this.GetNextToken(reader, _lexicalStates[0]).LexerData?.TokenId ?? CLTokenId.Invalid;
         }
 
         /// <summary>
@@ -216,6 +216,7 @@ namespace SafeIOConfigurator.GUI.Controls.LogicExpressionEditor
         public override MergableLexerResult GetNextToken(ITextBufferReader reader, ILexicalState lexicalState)
         {
             int tokenId = 0;
+            int startOffset = reader.Offset;
             char ch = reader.Read();
             // A CR is skipped so that a CRLF pair lexes the same as a lone LF, as one LineEnd
             // token.
@@ -261,9 +262,11 @@ namespace SafeIOConfigurator.GUI.Controls.LogicExpressionEditor
 
             if (tokenId != 0)
                 return new MergableLexerResult(MatchType.ExactMatch, new LexicalStateTokenData(lexicalState, tokenId));
-            // The unmatched character is pushed back so the reader sits where it was before this
-            // call.
+            // The unmatched character, and a CR skipped before it, are pushed back so the reader
+            // sits where it was before this call.
             reader.ReadReverse();
+            if (reader.Offset > startOffset)
+                reader.ReadReverse();
             return MergableLexerResult.NoMatch;
         }
 

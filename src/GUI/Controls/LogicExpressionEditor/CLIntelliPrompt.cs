@@ -231,7 +231,9 @@ namespace SafeIOConfigurator.GUI.Controls.LogicExpressionEditor
             var currentToken = snapshot.ReadTokenReverse();
             while (currentToken != null)
             {
-                if (snapshot.Offset <= minOffset)
+                // A token that starts at the limit is still examined, so a call whose name starts
+                // the document is found.
+                if (snapshot.Offset < minOffset)
                     return null;
 
                 switch(currentToken.Id)

@@ -46,10 +46,9 @@ namespace SafeIOConfigurator.GUI.Controls.LogicExpressionEditor
         private const int _lastKeyword = 24;
 
         /// <summary>
-        /// The bounds are inclusive. The tagger tests the variable range before the keyword range,
-        /// so an ID that falls in both ranges is classified as a variable.
+        /// The bounds are inclusive, and the range starts after the keyword range.
         /// </summary>
-        private const int _firstVariable = 24;
+        private const int _firstVariable = 25;
         /// <summary>Reserved variable 'EDGE'.</summary>
         public const int VariableEdge = 25;
         /// <summary>Reserved variable 'COPY'.</summary>

@@ -167,6 +167,8 @@ namespace SafeIOConfigurator.GUI.Controls.SignalComboBox
             this.allSignals.Clear();
             if(this.Signals == null)
             {
+                this.AllSignals.Refresh();
+                PropertyChanged(this, new PropertyChangedEventArgs(nameof(IsWriteOperation)));
                 return;
             }
             if (this.AdditionalItemsSource != null 

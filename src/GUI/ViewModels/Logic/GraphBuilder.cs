@@ -26,8 +26,10 @@ namespace SafeIOConfigurator.GUI.ViewModels.Logic
       {
         // Left-to-right layers put the inputs on the left and the resultants on the right.
         graph.Attr.LayerDirection = LayerDirection.LR;
-        graph.Attr.LayerSeparation = 1_000_000.0;
-        graph.Attr.NodeSeparation = 1_000_000.0;
+        // The separations are in the units of the node sizes, so the nodes stay readable when the
+        // graph is scaled to fit.
+        graph.Attr.LayerSeparation = 40.0;
+        graph.Attr.NodeSeparation = 10.0;
         
         int baseId = 0;
         Dictionary<string, Node> createdSignals = new Dictionary<string, Node>();

@@ -31,8 +31,8 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
     static class CSVSignalPasteDataParser
     {
         /// <summary>
-        /// Only FormatException is caught. Other errors, such as a row shorter than the first one
-        /// or empty input reaching First(), still propagate.
+        /// Text that cannot be parsed, such as a number that is no integer or too large, a row too
+        /// short for a detected column, or empty input, returns false.
         /// </summary>
         public static bool TryParseString(string str, out IEnumerable<SignalPasteData> result)
         {
@@ -45,7 +45,7 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
                 result = ParseColumns(str, delimiter);
                 return true;
             }
-            catch (FormatException) { }
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException || ex is IndexOutOfRangeException || ex is InvalidOperationException) { }
 
             result = new List<SignalPasteData>();
             return false;
@@ -74,7 +74,8 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
                     string name = line[nameColumnIndex.Value];
                     string description = descriptionColumnIndex.HasValue ? line[descriptionColumnIndex.Value] : null;
                     // A row whose value in a detected numeric column is not an integer throws
-                    // FormatException, which fails the whole paste.
+                    // FormatException, or OverflowException if too large, which fails the whole
+                    // paste, as a row too short for a detected column does.
                     int? offset = offsetColumnIndex.HasValue ? (int?)int.Parse(line[offsetColumnIndex.Value]) : null;
                     int? defaultValue = defaultValueColumnIndex.HasValue ? (int?)int.Parse(line[defaultValueColumnIndex.Value]) : null;
 
@@ -125,9 +126,9 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
         /// </summary>
         private static int? FindColumnIndex(IEnumerable<string[]> data, Func<string, bool> parseFunc)
         {
-            // Sized from the first row, so a later row that is longer would index past the end of
-            // the array.
-            int[] instancesPerColumn = new int[data.First().Length];
+            // Sized from the longest row, so every cell of every row is counted. Empty input has no
+            // rows, and Max throws InvalidOperationException.
+            int[] instancesPerColumn = new int[data.Max(l => l.Length)];
 
             foreach (var list in data)
             {

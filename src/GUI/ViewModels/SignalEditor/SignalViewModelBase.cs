@@ -23,6 +23,7 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
     private int editingDefaultValue;
     private bool isEditing;
     private SignalsViewModel signalsVM;
+    private EventHandler anySignalChanged;
 
     [Undoable]
     public virtual int DefaultValue
@@ -143,11 +144,13 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
     {
       // A change to any signal commits a pending edit that currently has no errors. An edit with
       // errors stays open.
-      signalsVM.AnySignalChanged += ( a, o) =>
+      // The handler is kept, so Dispose can detach it.
+      this.anySignalChanged = ( a, o) =>
       {
         if ( this.isEditing && string.IsNullOrEmpty(this.Error) )
           this.EndEdit();
       };
+      signalsVM.AnySignalChanged += this.anySignalChanged;
       this.signalDataModel = signal;
       if ( this.signalDataModel != null )
         this.RegisterSignalEvents(this.signalDataModel);
@@ -172,6 +175,7 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
     {
       this.UnregisterSubscription();
       this.UnregisterSignalEvents(this.SignalDataModel);
+      this.signalsVM.AnySignalChanged -= this.anySignalChanged;
     }
 
     protected void GetOrCreateSignal(string name)

@@ -101,8 +101,8 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
         public void UpdateGlobalSignals()
         {
             // ToList copies the list, so adding view models cannot change the collection being
-            // looped over.
-            foreach (var signal in config.Signals.GlobalSignals.ToList())
+            // looped over. Hidden signals get no row, as in the constructor.
+            foreach (var signal in config.Signals.GlobalSignals.Where(s => s.IsVisible).ToList())
             {
                 if (!GlobalSignalsWithNewSignal.Any(gs => gs.SignalDataModel == signal))
                 {
