@@ -23,10 +23,12 @@ namespace SafeIOConfigurator.Tests
             Assert.Contains("HasErrors", changed);
             var lamp = TestController.Expression(signals, SignalLayer.PostLogic, "Lamp", new And(TestController.Ops(signals, "Missing", "AlwaysOn")));
             config.CL.PostLogic.Add(lamp);
-            // A pasted copy tells of its own error changes.
-            var copy = lamp.Clone(SignalLayer.PostLogic);
-            var copyChanged = new List<string>();
-            copy.PropertyChanged += (s, e) => copyChanged.Add(e.PropertyName);
+            // A pasted copy that reads Lamp in Lamp's own layer: its operator tells of the error.
+            var paste = new LogicExpression(TestController.Ops(signals, "Horn"), new And(TestController.Ops(signals, "Lamp", "AlwaysOn")), SignalLayer.PostLogic, false).Clone(SignalLayer.PostLogic);
+            var pasteChanged = new List<string>();
+            paste.Operation.PropertyChanged += (s, e) => pasteChanged.Add(e.PropertyName);
+            paste.RegisterSignalSubscriptions();
+            Assert.Contains("HasErrors", pasteChanged);
 
             Assert.True(config.HasErrors);
             Assert.Contains("Signal 'PSIn1' already has a writer.", config.Errors);
@@ -35,7 +37,6 @@ namespace SafeIOConfigurator.Tests
             signals.GetOrCreate("Missing");
 
             Assert.False(lamp.HasErrors);
-            Assert.Contains("HasErrors", copyChanged);
             Assert.DoesNotContain("Missing", config.Errors);
             Assert.True(signals.TryGetSignal("Missing", out var missing));
             Assert.Equal("PostCL_Lamp", missing.Readers.Single().Name);
