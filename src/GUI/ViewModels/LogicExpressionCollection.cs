@@ -182,7 +182,6 @@ namespace SafeIOConfigurator.GUI.ViewModels
             int indexOfRemovedObj = Expressions.IndexOf(SelectedExpression);
 
             var objToRemove = SelectedExpression;
-            objToRemove.PropertyChanged -= LogicExpression_PropertyChanged;
             // Cleared before removal so nothing bound to the selection refers to an item that is
             // no longer in the list.
             SelectedExpression = null;
