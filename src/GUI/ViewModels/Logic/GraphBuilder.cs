@@ -1,6 +1,5 @@
 using ABB.Robotics.RobotStudio.Diagnostics;
 using Microsoft.Msagl.Core.Geometry;
-using Microsoft.Msagl.Core.Geometry.Curves;
 using Microsoft.Msagl.Core.Layout;
 using Microsoft.Msagl.Drawing;
 using SafeIOConfigurator.DataModels.Logic;
@@ -36,51 +35,50 @@ namespace SafeIOConfigurator.GUI.ViewModels.Logic
         // baseId is shared through the recursion, so every operator and input node gets a distinct
         // numeric id.
         Node resultNode = GraphBuilder.BuildGraph(expression.Operation, graph, createdSignals, ref baseId);
-        IEnumerable<Node> source = graph.Nodes.Where<Node>((Func<Node, bool>) (n => n.UserData is SignalOpViewModel));
+        IEnumerable<Node> inputSignalNodes = graph.Nodes.Where(n => n.UserData is SignalOpViewModel);
         // All input signal nodes are pinned to one layer. Resultant nodes are added afterwards, so
         // they are not included.
-        graph.LayerConstraints.PinNodesToSameLayer(source.ToArray<Node>());
+        graph.LayerConstraints.PinNodesToSameLayer(inputSignalNodes.ToArray());
         foreach ( SignalOp resultant in expression.Resultants )
         {
           // Resultant nodes use the signal name as their id, which keeps them apart from the
           // numeric operator ids.
-          Node node1 = new Node(resultant.SignalName);
-          GraphBuilder.SetDefualtSignalStyle(node1);
-          node1.UserData = (object) new SignalOpViewModel(resultant);
-          graph.AddNode(node1);
-          graph.AddEdge(resultNode.Id, node1.Id);
+          Node resultantNode = new Node(resultant.SignalName);
+          GraphBuilder.SetDefaultSignalStyle(resultantNode);
+          resultantNode.UserData = new SignalOpViewModel(resultant);
+          graph.AddNode(resultantNode);
+          graph.AddEdge(resultNode.Id, resultantNode.Id);
         }
         GraphBuilder.SetEdgeProperties(graph.Edges);
         foreach ( Edge edge in graph.Edges )
         {
-          Edge edge1 = edge;
           // Ports are evaluated lazily, because GeometryNode exists only after layout. Before that
           // they return null and the origin.
-          edge1.TargetPort = (Port) new RelativeFloatingPort((Func<ICurve>) (() =>
+          edge.TargetPort = new RelativeFloatingPort(() =>
           {
-            if ( edge1 != null && edge1.TargetNode != null && edge1.TargetNode.GeometryNode != null )
-              return edge1.TargetNode.GeometryNode.BoundaryCurve;
-            return (ICurve) null;
-          }), (Func<Point>) (() =>
+            if ( edge != null && edge.TargetNode != null && edge.TargetNode.GeometryNode != null )
+              return edge.TargetNode.GeometryNode.BoundaryCurve;
+            return null;
+          }, () =>
           {
             // The port sits at the top centre of the node. Example: Right 100 and Width 40 give x
             // = 80.
-            if ( edge1 != null && edge1.TargetNode != null && edge1.TargetNode.GeometryNode != null )
-              return new Point(edge1.TargetNode.BoundingBox.Right - edge1.TargetNode.Width / 2.0, edge1.TargetNode.BoundingBox.Top);
+            if ( edge != null && edge.TargetNode != null && edge.TargetNode.GeometryNode != null )
+              return new Point(edge.TargetNode.BoundingBox.Right - edge.TargetNode.Width / 2.0, edge.TargetNode.BoundingBox.Top);
             return new Point();
-          }));
-          edge1.SourcePort = (Port) new RelativeFloatingPort((Func<ICurve>) (() =>
+          });
+          edge.SourcePort = new RelativeFloatingPort(() =>
           {
-            if ( edge1 != null && edge1.SourceNode != null && edge1.SourceNode.GeometryNode != null )
-              return edge1.SourceNode.GeometryNode.BoundaryCurve;
-            return (ICurve) null;
-          }), (Func<Point>) (() =>
+            if ( edge != null && edge.SourceNode != null && edge.SourceNode.GeometryNode != null )
+              return edge.SourceNode.GeometryNode.BoundaryCurve;
+            return null;
+          }, () =>
           {
             // The source port sits at the bottom centre of the node.
-            if ( edge1 != null && edge1.SourceNode != null && edge1.SourceNode.GeometryNode != null )
-              return new Point(edge1.SourceNode.BoundingBox.Right - edge1.SourceNode.Width / 2.0, edge1.SourceNode.BoundingBox.Bottom);
+            if ( edge != null && edge.SourceNode != null && edge.SourceNode.GeometryNode != null )
+              return new Point(edge.SourceNode.BoundingBox.Right - edge.SourceNode.Width / 2.0, edge.SourceNode.BoundingBox.Bottom);
             return new Point();
-          }));
+          });
         }
       }
       catch ( Exception ex )
@@ -101,7 +99,7 @@ namespace SafeIOConfigurator.GUI.ViewModels.Logic
       }
     }
 
-    private static void SetDefualtSignalStyle(Node signalNode)
+    private static void SetDefaultSignalStyle(Node signalNode)
     {
       signalNode.Attr.Shape = Shape.Circle;
       signalNode.Attr.LineWidth = 0.0;
@@ -110,7 +108,7 @@ namespace SafeIOConfigurator.GUI.ViewModels.Logic
       signalNode.Attr.XRadius = 0.0;
     }
 
-    private static void SetDefualtOperatorStyle(Node opNode)
+    private static void SetDefaultOperatorStyle(Node opNode)
     {
       opNode.Attr.Shape = Shape.Circle;
       opNode.Attr.YRadius = 0.0;
@@ -126,8 +124,8 @@ namespace SafeIOConfigurator.GUI.ViewModels.Logic
       where TOp : ILogicOperator
     {
       Node node = new Node(id.ToString());
-      GraphBuilder.SetDefualtOperatorStyle(node);
-      node.UserData = (object) userData;
+      GraphBuilder.SetDefaultOperatorStyle(node);
+      node.UserData = userData;
       node.LabelText = userData.HelpText;
       graph.AddNode(node);
       return node;
@@ -141,46 +139,46 @@ namespace SafeIOConfigurator.GUI.ViewModels.Logic
     {
       // A null operator produces no node.
       if ( op == null )
-        return (Node) null;
-      List<Node> nodeList = new List<Node>();
+        return null;
+      List<Node> childNodes = new List<Node>();
       // Children are built first, so their ids are lower than their parent's.
       foreach ( ILogicOperator actuator in op.Actuators )
-        nodeList.Add(GraphBuilder.BuildGraph(actuator, graph, createdSignals, ref baseId));
-      Node node1 = (Node) null;
+        childNodes.Add(GraphBuilder.BuildGraph(actuator, graph, createdSignals, ref baseId));
+      Node node = null;
       if ( op is And )
-        node1 = GraphBuilder.CreateOperatorNode<And>(baseId, graph, (LogicOperatorViewModelBaseGeneric<And>) new AndViewModel((And) op));
+        node = GraphBuilder.CreateOperatorNode<And>(baseId, graph, new AndViewModel((And) op));
       else if ( op is Or )
-        node1 = GraphBuilder.CreateOperatorNode<Or>(baseId, graph, (LogicOperatorViewModelBaseGeneric<Or>) new OrViewModel((Or) op));
+        node = GraphBuilder.CreateOperatorNode<Or>(baseId, graph, new OrViewModel((Or) op));
       else if ( op is Xor )
-        node1 = GraphBuilder.CreateOperatorNode<Xor>(baseId, graph, (LogicOperatorViewModelBaseGeneric<Xor>) new XorViewModel((Xor) op));
+        node = GraphBuilder.CreateOperatorNode<Xor>(baseId, graph, new XorViewModel((Xor) op));
       else if ( op is Invert )
-        node1 = GraphBuilder.CreateOperatorNode<Invert>(baseId, graph, (LogicOperatorViewModelBaseGeneric<Invert>) new InvertViewModel((Invert) op));
+        node = GraphBuilder.CreateOperatorNode<Invert>(baseId, graph, new InvertViewModel((Invert) op));
       else if ( op is SignalOp )
       {
         string name = ((SignalOp) op).Name;
         // Nodes are shared per signal name, so a signal read twice becomes one node with several
         // outgoing edges.
-        if ( !createdSignals.TryGetValue(name, out node1) )
+        if ( !createdSignals.TryGetValue(name, out node) )
         {
-          node1 = new Node(baseId.ToString());
-          node1.UserData = (object) new SignalOpViewModel((SignalOp) op);
-          node1.LabelText = ((SignalOp) op).Signal?.WriterReaderString;
-          GraphBuilder.SetDefualtSignalStyle(node1);
-          graph.AddNode(node1);
-          createdSignals.Add(name, node1);
+          node = new Node(baseId.ToString());
+          node.UserData = new SignalOpViewModel((SignalOp) op);
+          node.LabelText = ((SignalOp) op).Signal?.WriterReaderString;
+          GraphBuilder.SetDefaultSignalStyle(node);
+          graph.AddNode(node);
+          createdSignals.Add(name, node);
         }
       }
       else if ( op is LogicEdge )
-        node1 = GraphBuilder.CreateOperatorNode<LogicEdge>(baseId, graph, (LogicOperatorViewModelBaseGeneric<LogicEdge>) new EdgeViewModel((LogicEdge) op));
+        node = GraphBuilder.CreateOperatorNode<LogicEdge>(baseId, graph, new EdgeViewModel((LogicEdge) op));
       else if ( op is Copy )
-        node1 = GraphBuilder.CreateOperatorNode<Copy>(baseId, graph, (LogicOperatorViewModelBaseGeneric<Copy>) new CopyViewModel((Copy) op));
+        node = GraphBuilder.CreateOperatorNode<Copy>(baseId, graph, new CopyViewModel((Copy) op));
       else
-        throw new ArgumentException("Unknown operator" + (object) op);
+        throw new ArgumentException("Unknown operator" + op);
       // Also incremented when a signal node is reused, so ids can skip numbers.
       ++baseId;
-      foreach ( Node node3 in nodeList )
-        graph.AddEdge(node3.Id, node1.Id);
-      return node1;
+      foreach ( Node childNode in childNodes )
+        graph.AddEdge(childNode.Id, node.Id);
+      return node;
     }
   }
 }
