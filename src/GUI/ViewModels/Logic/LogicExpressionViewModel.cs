@@ -34,7 +34,7 @@ namespace SafeIOConfigurator.GUI.ViewModels.Logic
       {
         // A clone is taken before SetValues changes the expression in place, so the old state
         // survives for undo.
-        LogicExpression previousValue = this.expression != null ? (LogicExpression) this.expression.Clone() : (LogicExpression) null;
+        LogicExpression previousValue = this.expression != null ? (LogicExpression) this.expression.Clone() : null;
         // False means nothing changed, so no graph rebuild and no undo entry.
         if ( !this.expression.SetValues(value) )
           return;
@@ -43,7 +43,7 @@ namespace SafeIOConfigurator.GUI.ViewModels.Logic
         this.RaisePropertyChanged("Graph");
         this.RaisePropertyChanged("Expression");
         using ( new UndoRedoScope(TranslatableStrings.Instance.UNDO_LogicExpression_Changed, false) )
-          this.AddUndoChange((IUndoChange) new LogicExpressionViewModel.LogicExpressionChange(this, previousValue, value));
+          this.AddUndoChange(new LogicExpressionViewModel.LogicExpressionChange(this, previousValue, value));
       }
     }
 
@@ -56,7 +56,7 @@ namespace SafeIOConfigurator.GUI.ViewModels.Logic
     {
       this.expression = expression;
       this.Graph = GraphBuilder.BuildGraph(expression);
-      expression.PropertyChanged += new PropertyChangedEventHandler(this.Expression_PropertyChanged);
+      expression.PropertyChanged += this.Expression_PropertyChanged;
     }
 
     private void Expression_PropertyChanged(object sender, PropertyChangedEventArgs e)

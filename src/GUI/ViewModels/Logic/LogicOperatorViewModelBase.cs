@@ -13,7 +13,7 @@ namespace SafeIOConfigurator.GUI.ViewModels.Logic
     public new TOp Operator => ( TOp ) base.Operator;
 
     public LogicOperatorViewModelBaseGeneric(TOp op, string symbol)
-      : base((ILogicOperator) op, symbol)
+      : base(op, symbol)
     {
     }
   }
@@ -41,7 +41,7 @@ namespace SafeIOConfigurator.GUI.ViewModels.Logic
     {
       // Height grows 7 per input. Example: three inputs give 37 and width 50. Width exceeds 50
       // only from nine inputs, where Height 79 gives 52.67.
-      this.Height = ( double ) (16 + this.Operator.Actuators.Count<ILogicOperator>() * 7);
+      this.Height = 16 + this.Operator.Actuators.Count() * 7;
       this.Width = Math.Max(50.0, 2.0 * this.Height / 3.0);
     }
   }

@@ -49,7 +49,7 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
         {
             // Saves this row's state for undo before it drops the removed signal.
             var depth = 1;
-            ((IUndoableObject)this).Backup(ref depth, "Signal removed");
+            this.Backup(ref depth, "Signal removed");
             UpdateSignal();
         }
     }

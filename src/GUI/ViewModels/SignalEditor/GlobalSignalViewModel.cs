@@ -9,7 +9,7 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
   internal class GlobalSignalViewModel : SignalViewModelBase
   {
     public GlobalSignalViewModel(Signal signal, SignalsViewModel signals)
-      : base(signals, (ISignalSubscriber) null, signal)
+      : base(signals, null, signal)
     {
     }
 

@@ -87,7 +87,7 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
     {
       get
       {
-        return this.SignalDataModel == null ? "" : string.Join(", ", this.SignalDataModel.Readers.Select<ISignalSubscriber, string>((Func<ISignalSubscriber, string>) (s => s.Name)));
+        return this.SignalDataModel == null ? "" : string.Join(", ", this.SignalDataModel.Readers.Select(s => s.Name));
       }
     }
 
@@ -114,7 +114,7 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
         {
           this["Name"],
           this["DefaultValue"]
-        }.Where<string>((Func<string, bool>) (a => !string.IsNullOrEmpty(a))));
+        }.Where(a => !string.IsNullOrEmpty(a)));
       }
     }
 
@@ -133,7 +133,7 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
     }
 
     protected SignalViewModelBase(SignalsViewModel signalsVM, ISignalSubscriber subscriber)
-      : this(signalsVM, subscriber, (Signal) null)
+      : this(signalsVM, subscriber, null)
     {
     }
 
@@ -145,7 +145,7 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
       // A change to any signal commits a pending edit that currently has no errors. An edit with
       // errors stays open.
       // The handler is kept, so Dispose can detach it.
-      this.anySignalChanged = ( a, o) =>
+      this.anySignalChanged = (sender, e) =>
       {
         if ( this.isEditing && string.IsNullOrEmpty(this.Error) )
           this.EndEdit();
@@ -195,7 +195,7 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
       catch ( UnableToSubscribeException )
       {
         // A failed subscription leaves no signal. The register call below ignores null.
-        this.signalDataModel = (Signal) null;
+        this.signalDataModel = null;
       }
       this.RegisterSignalEvents(this.signalDataModel);
       this.RaisePropertyChangedForAllProperties();
@@ -203,19 +203,19 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
 
     protected void UpdateSignal()
     {
-      Signal signalDataModel = this.signalDataModel;
+      Signal previousSignal = this.signalDataModel;
       if ( this.SignalSubscriber != null )
       {
         if ( !this.Signals.TryGetSignal(this.SignalSubscriber, out this.signalDataModel) )
-          this.signalDataModel = (Signal) null;
+          this.signalDataModel = null;
       }
       else if ( !this.Signals.TryGetSignal(this.Name, out this.signalDataModel) )
-        this.signalDataModel = (Signal) null;
+        this.signalDataModel = null;
       // Same instance: events are not re-registered and nothing is raised.
-      if ( signalDataModel == this.signalDataModel )
+      if ( previousSignal == this.signalDataModel )
         return;
-      if ( signalDataModel != null )
-        this.UnregisterSignalEvents(signalDataModel);
+      if ( previousSignal != null )
+        this.UnregisterSignalEvents(previousSignal);
       if ( this.signalDataModel != null )
         this.RegisterSignalEvents(this.signalDataModel);
       this.RaisePropertyChangedForAllProperties();
@@ -225,9 +225,9 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
     {
       if ( signal == null )
         return;
-      signal.SubscriberAdded += new EventHandler<SubscriberAddedEventArgs>(this.Signal_SubscriptionChanged);
-      signal.SubscriberRemoved += new EventHandler<SubscriberAddedEventArgs>(this.Signal_SubscriptionChanged);
-      signal.PropertyChanged += new PropertyChangedEventHandler(this.SignalDataModel_PropertyChanged);
+      signal.SubscriberAdded += this.Signal_SubscriptionChanged;
+      signal.SubscriberRemoved += this.Signal_SubscriptionChanged;
+      signal.PropertyChanged += this.SignalDataModel_PropertyChanged;
     }
 
     /// <summary>
@@ -237,9 +237,9 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
     {
       if ( signal == null )
         return;
-      signal.SubscriberAdded -= new EventHandler<SubscriberAddedEventArgs>(this.Signal_SubscriptionChanged);
-      signal.SubscriberRemoved -= new EventHandler<SubscriberAddedEventArgs>(this.Signal_SubscriptionChanged);
-      signal.PropertyChanged -= new PropertyChangedEventHandler(this.SignalDataModel_PropertyChanged);
+      signal.SubscriberAdded -= this.Signal_SubscriptionChanged;
+      signal.SubscriberRemoved -= this.Signal_SubscriptionChanged;
+      signal.PropertyChanged -= this.SignalDataModel_PropertyChanged;
     }
 
     private void SignalDataModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -324,12 +324,12 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
             string previousSignalName = this.signalDataModel.Name;
             // Recording is suspended so the delete and re-join are stored only as the single merge
             // change below.
-            using ( new SuspendUndoRedoGuard((IUndoableObject) this.signalsVM) )
+            using ( new SuspendUndoRedoGuard(this.signalsVM) )
             {
               this.DeleteSignal();
               this.GetOrCreateSignal(value);
             }
-            this.AddUndoChange((IUndoChange) new SignalViewModelBase.SignalMergeUndoChange(this, previousSignalName, value, this.signalsVM));
+            this.AddUndoChange(new SignalViewModelBase.SignalMergeUndoChange(this, previousSignalName, value, this.signalsVM));
           }
         }
         else
@@ -337,7 +337,7 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
           using ( new UndoRedoScope(TranslatableStrings.Instance.UNDO_SignalRename, false) )
           {
             // Snapshots the [Undoable] properties before the name changes.
-            this.AddUndoChange((IUndoChange) new UndoableObjectBackup(this));
+            this.AddUndoChange(new UndoableObjectBackup(this));
             this.SignalDataModel.Name = value;
           }
         }
@@ -350,8 +350,8 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
           // subscriber.
           if ( this.Signals.Contains(value) )
             this.signalsVM.SignalsDataModel.Remove(value);
-          this.AddUndoChange((IUndoChange) new UndoableObjectBackup(this));
-          using ( new SuspendUndoRedoGuard((IUndoableObject) this.signalsVM) )
+          this.AddUndoChange(new UndoableObjectBackup(this));
+          using ( new SuspendUndoRedoGuard(this.signalsVM) )
           {
             this.GetOrCreateSignal(value);
           }
@@ -363,7 +363,7 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
 
     protected void RaiseNewSignalNameCommitted()
     {
-      this.NewSignalNameCommitted(( object ) this, EventArgs.Empty);
+      this.NewSignalNameCommitted(this, EventArgs.Empty);
     }
 
     protected virtual bool IsSignalValid(string name, out string error)
@@ -397,7 +397,7 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
     /// <summary>
     /// The empty default handler lets the event be raised without a null check.
     /// </summary>
-    public event EventHandler NewSignalNameCommitted = ( o, a) =>
+    public event EventHandler NewSignalNameCommitted = (sender, e) =>
     {
     };
 
@@ -442,9 +442,9 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
       {
         // The merged signal is captured before switching away, so its device flag can be tested
         // afterwards.
-        Signal signalDataModel = this.signal.SignalDataModel;
+        Signal mergedSignal = this.signal.SignalDataModel;
         this.signal.GetOrCreateSignal(this.previousSignalName);
-        if ( signalDataModel.IsDeviceSignal )
+        if ( mergedSignal.IsDeviceSignal )
           return;
         // The global list is refreshed only when the merged signal was not a device signal.
         this.signalsVM.UpdateGlobalSignals();

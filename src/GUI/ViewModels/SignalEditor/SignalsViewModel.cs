@@ -178,7 +178,7 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
                 this.GlobalSignalsWithNewSignal.Remove(viewModel);
                 if (viewModel != null)
                 {
-                    ((IUndoableObject)this).AddUndoChange(GlobalSignalUndoChange.CreateRemoveChange(this, viewModel));
+                    this.AddUndoChange(GlobalSignalUndoChange.CreateRemoveChange(this, viewModel));
                 }
             }
         }
@@ -195,7 +195,7 @@ namespace SafeIOConfigurator.GUI.ViewModels.SignalEditor
 
                 if (globalSignal != null)
                 {
-                    ((IUndoableObject)this).AddUndoChange(GlobalSignalUndoChange.CreateAddedChange(this, globalSignal));
+                    this.AddUndoChange(GlobalSignalUndoChange.CreateAddedChange(this, globalSignal));
                 }
             }
         }
