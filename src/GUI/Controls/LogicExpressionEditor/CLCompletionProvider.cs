@@ -52,19 +52,19 @@ namespace SafeIOConfigurator.GUI.Controls.LogicExpressionEditor
       // request.
       foreach (SafeIOConfigurator.DataModels.Signal signal in this.signals.Items.Where(s => s.IsVisible))
         session.Items.Add(new CompletionItem(signal.Name, _fieldImage, null));
-      ICompletionItem completionItem1 = null;
+      ICompletionItem onlyItem = null;
       // Unreachable in practice because the six fixed items are always added, so the count is at
       // least six.
       if (session.Items.Count == 0)
         return false;
       if (session.Items.Count == 1)
-        completionItem1 = session.Items[0];
+        onlyItem = session.Items[0];
       // Stored before opening so text-change notifications can find the live session.
       this._lastSession = session;
       session.Open(view);
       // Selection is set only after Open, because the session needs its view before it can select.
-      if (completionItem1 != null)
-        session.Selection = new CompletionSelection(completionItem1, CompletionSelectionState.Selected);
+      if (onlyItem != null)
+        session.Selection = new CompletionSelection(onlyItem, CompletionSelectionState.Selected);
       return true;
     }
     public void NotifyDocumentTextChanged(SyntaxEditor editor, EditorSnapshotChangedEventArgs e)

@@ -14,7 +14,7 @@ using System.Windows.Controls;
 namespace SafeIOConfigurator.GUI.Controls.LogicExpressionEditor
 {
   /// <summary>
-  /// Hover popup for tokens with id 130; other tokens get no popup.
+  /// Hover popup for Identifier tokens; other tokens get no popup.
   /// </summary>
   internal class CLCreateSignalQuickInfoProvider : QuickInfoProviderBase
   {
@@ -35,7 +35,7 @@ namespace SafeIOConfigurator.GUI.Controls.LogicExpressionEditor
 
     public override object GetContext(IEditorView view, int offset)
     {
-      //HACK Acessing private fiel
+      //HACK Accessing private field
       typeof (QuickInfoProviderBase).GetFields(
                                       BindingFlags.Instance | BindingFlags.NonPublic |
                                       BindingFlags.GetField)
@@ -58,8 +58,8 @@ namespace SafeIOConfigurator.GUI.Controls.LogicExpressionEditor
       var quickInfoSession = new QuickInfoSession();
       quickInfoSession.Context = context;
       quickInfoSession.MaxWidth = 800.0;
-      // Content is set only for token id 130; otherwise it stays null and no session opens.
-      if (myContext.Token != null && myContext.Token.Id == 130)
+      // Content is set only for an Identifier token; otherwise it stays null and no session opens.
+      if (myContext.Token != null && myContext.Token.Id == CLTokenId.Identifier)
         quickInfoSession.Content = CreateControl();
      
       if (quickInfoSession.Content != null)
@@ -76,7 +76,7 @@ namespace SafeIOConfigurator.GUI.Controls.LogicExpressionEditor
     }
   }
   /// <summary>
-  /// Hover context: the token under the caret and its range, filled only for token id 130.
+  /// Hover context: the token under the caret and its range, filled only for an Identifier token.
   /// </summary>
   public class SafeMoveActivationCodeContext
   {
@@ -109,9 +109,9 @@ namespace SafeIOConfigurator.GUI.Controls.LogicExpressionEditor
 
         textSnapshotReader.Options.InitialTokenLoadBufferLength = 50;
         textSnapshotReader.Options.DefaultTokenLoadBufferLength = 100;
-        // For token id 3 the reader peeks at the previous token; the reader's position is left
+        // For a LineTerminator token the reader peeks at the previous token; the reader's position is left
         // where it was.
-        if (textSnapshotReader.Token.Id == 3)
+        if (textSnapshotReader.Token.Id == CLTokenId.LineTerminator)
           textSnapshotReader.PeekTokenReverse();
         var myContext = new SafeMoveActivationCodeContext();
         textSnapshotReader.PrevCharacterIsWhitespace();
@@ -119,7 +119,7 @@ namespace SafeIOConfigurator.GUI.Controls.LogicExpressionEditor
         
         // Other tokens produce a context with a null Token, which makes RequestSession show
         // nothing.
-        if (textSnapshotReader.Token.Id == 130)
+        if (textSnapshotReader.Token.Id == CLTokenId.Identifier)
         {
           textSnapshotReader.GoToCurrentTokenStart();
           myContext.Token = textSnapshotReader.Token;

@@ -215,7 +215,7 @@ namespace SafeIOConfigurator.GUI.Controls.LogicExpressionEditor
         /// <returns>The next <see cref="Token"/> in the <see cref="ITextBufferReader"/>.</returns>
         public override MergableLexerResult GetNextToken(ITextBufferReader reader, ILexicalState lexicalState)
         {
-            int tokenId = 0;
+            int tokenId = CLTokenId.Invalid;
             int startOffset = reader.Offset;
             char ch = reader.Read();
             // A CR is skipped so that a CRLF pair lexes the same as a lone LF, as one LineEnd
@@ -235,7 +235,7 @@ namespace SafeIOConfigurator.GUI.Controls.LogicExpressionEditor
             else
             {
                 // See if it's a one character symbol
-                tokenId = 0;
+                tokenId = CLTokenId.Invalid;
                 switch (ch)
                 {
                     case (','): tokenId = (int)TokenType.Comma; break;
@@ -255,12 +255,12 @@ namespace SafeIOConfigurator.GUI.Controls.LogicExpressionEditor
                 }
 
                 // See if it's a number
-                if ((tokenId == 0) && (ch >= '0'))
+                if ((tokenId == CLTokenId.Invalid) && (ch >= '0'))
                     if (ch <= '9')
                         tokenId = ParseNumber(reader, ch);
             }
 
-            if (tokenId != 0)
+            if (tokenId != CLTokenId.Invalid)
                 return new MergableLexerResult(MatchType.ExactMatch, new LexicalStateTokenData(lexicalState, tokenId));
             // The unmatched character, and a CR skipped before it, are pushed back so the reader
             // sits where it was before this call.

@@ -26,8 +26,8 @@ using ABB.Robotics.RobotStudio;
 namespace SafeIOConfigurator.GUI.Controls.LogicExpressionEditor
 {
     /// <summary>
-    /// Token reader that hands the parser only tokens other than ids 2 and 3, which are treated as
-    /// whitespace, so the grammar never has to allow for them.
+    /// Token reader that hands the parser only tokens other than Whitespace and LineTerminator,
+    /// which are treated as whitespace, so the grammar never has to allow for them.
     /// </summary>
     public class CLParserTokenReader : MergableTokenReader
     {
@@ -61,8 +61,8 @@ namespace SafeIOConfigurator.GUI.Controls.LogicExpressionEditor
                 switch (token.Id)
                 {
                     // Whitespace
-                    case 2:
-                    case 3:
+                    case CLTokenId.Whitespace:
+                    case CLTokenId.LineTerminator:
                         // Keep skipping and looking ahead while the token is whitespace
                         token = base.GetNextToken();
                         continue;
@@ -210,9 +210,9 @@ namespace SafeIOConfigurator.GUI.Controls.LogicExpressionEditor
         public int Offset;
 
         /// <summary>
-        /// Walks backwards from the caret token by token, looking for a Copy token (26) or an Edge
-        /// token (25). Returns null when it meets token 4, when the start of the document is
-        /// reached, or when it passes the search limit.
+        /// Walks backwards from the caret token by token, looking for a VariableCopy or a
+        /// VariableEdge token. Returns null when it meets an Assignment token, when the start of
+        /// the document is reached, or when it passes the search limit.
         /// </summary>
         public static ArgumentInfoContext Create(IEditorView view)
         {
@@ -238,11 +238,11 @@ namespace SafeIOConfigurator.GUI.Controls.LogicExpressionEditor
 
                 switch(currentToken.Id)
                 {
-                    // A closing token (14) means a nested group lies before the caret. The whole
-                    // group is skipped to its opening token (13), so separators inside it are not
-                    // counted for the outer call.
-                    case 14:
-                        if (FindMatchingBrace(snapshot, 13, 14, minOffset))
+                    // A CloseParenthesis token means a nested group lies before the caret. The
+                    // whole group is skipped to its OpenParenthesis token, so separators inside
+                    // it are not counted for the outer call.
+                    case CLTokenId.CloseParenthesis:
+                        if (FindMatchingBrace(snapshot, CLTokenId.OpenParenthesis, CLTokenId.CloseParenthesis, minOffset))
                         {
                             //try get parentheses of function
                             snapshot.SkipWhitespaceBackwards();
@@ -251,28 +251,28 @@ namespace SafeIOConfigurator.GUI.Controls.LogicExpressionEditor
                             // is consumed too. Otherwise it would be taken as the enclosing call.
                             var funcToken = snapshot.PeekTokenReverse();
                             if (funcToken != null)
-                                if (funcToken.Id == 25 || funcToken.Id == 26 )
+                                if (funcToken.Id == CLTokenId.VariableEdge || funcToken.Id == CLTokenId.VariableCopy )
                                     snapshot.ReadTokenReverse();
 
                             break;
                         }
                         else
                             return null;
-                    // Each token of id 9 passed on the way back counts one argument. Two of them
+                    // Each Comma token passed on the way back counts one argument. Two of them
                     // give parameter number 2.
-                    case 9:
+                    case CLTokenId.Comma:
                         argumentIndex++;
                         break;
-                    case 4:
+                    case CLTokenId.Assignment:
                         return null;
-                    case 26:
+                    case CLTokenId.VariableCopy:
                         // The offset is the end of the function token, so every caret position
                         // inside the same call gives the same offset. That equality is what
                         // NotifySelectionChanged compares.
                         return new ArgumentInfoContext { ReqArgumentIndex = argumentIndex, Method = HelpTextFormatter.MethodType.Copy, Offset = snapshot.Token.EndOffset };
-                    case 25:
+                    case CLTokenId.VariableEdge:
                         return new ArgumentInfoContext { ReqArgumentIndex = argumentIndex, Method = HelpTextFormatter.MethodType.Edge, Offset = snapshot.Token.EndOffset };
-                    case 130:
+                    case CLTokenId.Identifier:
                         //skip this
                         break;
 
@@ -403,20 +403,20 @@ namespace SafeIOConfigurator.GUI.Controls.LogicExpressionEditor
                     this.TryParseSignal(this.Ast.Children[0], signals, out writeSignalOp);
 
                     //Write and read signal is the same, copy
-                    ILogicOperator innnerLogicOp = this.BuildLogicOperation(this.Ast.Children[1], signals);
+                    ILogicOperator innerLogicOp = this.BuildLogicOperation(this.Ast.Children[1], signals);
                     // Unknown signals added by TryParseSignal count here, so an unknown name on
                     // either side blocks the build.
                     if (!this.Errors.Any())
                     {
                         //Check for direct signal
-                        if (innnerLogicOp is SignalOp)
+                        if (innerLogicOp is SignalOp)
                         {
                             logicExpression = new LogicExpression(new[] { writeSignalOp },
-								new Copy(new[] { innnerLogicOp }, new[] { writeSignalOp }), signalLayer, false);
+								new Copy(new[] { innerLogicOp }, new[] { writeSignalOp }), signalLayer, false);
                         }
                         else
                         {
-                            logicExpression = new LogicExpression(new[] { writeSignalOp }, innnerLogicOp, signalLayer, false);
+                            logicExpression = new LogicExpression(new[] { writeSignalOp }, innerLogicOp, signalLayer, false);
                         }
                     }
 
@@ -508,16 +508,16 @@ namespace SafeIOConfigurator.GUI.Controls.LogicExpressionEditor
 
                     while (tempNodes.Count > 1)
                     {
-                        var node1 = tempNodes.First();
+                        var firstNode = tempNodes.First();
                         // A Not that still lacks its operand takes the next node as its child. For
                         // [Not, A, LogicalAnd] this gives [Not(A), LogicalAnd].
-                        if (node1.Value.Equals("Not", StringComparison.InvariantCultureIgnoreCase) && node1.Children.Count <= 1)
+                        if (firstNode.Value.Equals("Not", StringComparison.InvariantCultureIgnoreCase) && firstNode.Children.Count <= 1)
                         {
                             if (tempNodes.Count == 1)
                                 throw new ArgumentException("'Not' operator not complete");
 
                             var otherNode = tempNodes[1];
-                            node1.Children.Add(otherNode);
+                            firstNode.Children.Add(otherNode);
 
                             tempNodes.Remove(otherNode);
                         }
@@ -526,8 +526,8 @@ namespace SafeIOConfigurator.GUI.Controls.LogicExpressionEditor
                             // Any other leading node becomes the first child of the node after it.
                             // For example, [A, LogicalAnd(B)] becomes [LogicalAnd(A, B)]. Because
                             // of this the operator node must follow its left operand in the list.
-                            tempNodes.Remove(node1);
-                            tempNodes.First().Children.Insert(0, node1);
+                            tempNodes.Remove(firstNode);
+                            tempNodes.First().Children.Insert(0, firstNode);
                             
                         }
                     }
@@ -818,14 +818,14 @@ namespace SafeIOConfigurator.GUI.Controls.LogicExpressionEditor
     public static class ExtensionMethods
     {
         /// <summary>
-        /// Moves back over whitespace tokens (ids 2 and 3) so the next reverse peek sees the token
+        /// Moves back over Whitespace and LineTerminator tokens so the next reverse peek sees the token
         /// before them. It stops at the start of the snapshot.
         /// </summary>
         public static void SkipWhitespaceBackwards(this ITextSnapshotReader reader)
         {
             while (!reader.IsAtSnapshotStart && 
-                (    reader.PeekTokenReverse().Id == 2 
-                    || reader.PeekTokenReverse().Id == 3)
+                (    reader.PeekTokenReverse().Id == CLTokenId.Whitespace 
+                    || reader.PeekTokenReverse().Id == CLTokenId.LineTerminator)
                 )
                 reader.GoToPreviousToken();
         }
