@@ -350,7 +350,7 @@ namespace SafeIOConfigurator.DataModels
             CreateMultipleInputOperator(OperatorTypeOper.AND, 2, 8);
             CreateMultipleInputOperator(OperatorTypeOper.OR, 2, 8);
             CreateMultipleInputOperator(OperatorTypeOper.XOR, 2, 8);
-            CreatCopyOperator();
+            CreateCopyOperator();
             // INV1 has one digital input. EDGE1 below has two digital inputs, trigg and reset, and
             // one output.
             AddOperator(new OperatorType
@@ -415,7 +415,7 @@ namespace SafeIOConfigurator.DataModels
         /// <summary>
         /// Creates a Copy operator, since multiple outputs cannot be represented the same way as other operators.
         /// </summary>
-        private void CreatCopyOperator()
+        private void CreateCopyOperator()
         {
 
             // COPY1..COPY8 each have one actuator act1 and N resultants res1..resN.

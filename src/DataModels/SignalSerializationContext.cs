@@ -29,12 +29,12 @@ namespace SafeIOConfigurator.DataModels
         public string CreateInternalSignal(string preFix = "")
         {
             string name;
-            int num = 0;
+            int suffixNumber = 0;
             // Tries suffixes _INT_0, _INT_1 and so on until the name is unused among both user and
             // internal signals. For example, prefix "P" gives "P_INT_0", then "P_INT_1".
             do
             {
-                name = MakeName(preFix, "_INT_" + (num++));
+                name = MakeName(preFix, "_INT_" + (suffixNumber++));
             }
             while (SignalExists(name));
             var sig = new VisualSafeMove2Configurations.Versions.Latest.Signal() { name = name, @default = 0, type = VisualSafeMove2Configurations.Versions.Latest.SignalType.BOOL, visible = false, visibleSpecified = true };

@@ -204,7 +204,7 @@ namespace SafeIOConfigurator.GUI.AttachedBehaviors
             }
             else
             {
-                DetatchFromTabPanel(obj);
+                DetachFromTabPanel(obj);
                 obj.LostKeyboardFocus -= OnDataGridLostFocus;
                 obj.DataContextChanged -= OnDataGridDataContextChanged;
                 obj.IsVisibleChanged -= OnDataGridIsVisibleChanged;
@@ -250,7 +250,7 @@ namespace SafeIOConfigurator.GUI.AttachedBehaviors
         /// <summary>
         /// Removes the event handlers from the TabPanel..
         /// </summary>
-        private static void DetatchFromTabPanel(DataGrid dataGrid)
+        private static void DetachFromTabPanel(DataGrid dataGrid)
         {
             ControlMap.RemoveDeadReferences();
 
