@@ -109,8 +109,8 @@ namespace SafeIOConfigurator.GUI.Controls.LogicExpressionEditor
 
         textSnapshotReader.Options.InitialTokenLoadBufferLength = 50;
         textSnapshotReader.Options.DefaultTokenLoadBufferLength = 100;
-        // For a LineTerminator token the reader peeks at the previous token; the reader's position is left
-        // where it was.
+        // For a LineTerminator token the reader peeks at the previous token; the reader's
+        // position is left where it was.
         if (textSnapshotReader.Token.Id == CLTokenId.LineTerminator)
           textSnapshotReader.PeekTokenReverse();
         var myContext = new SafeMoveActivationCodeContext();

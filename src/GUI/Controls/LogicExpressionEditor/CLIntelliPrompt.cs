@@ -818,8 +818,8 @@ namespace SafeIOConfigurator.GUI.Controls.LogicExpressionEditor
     public static class ExtensionMethods
     {
         /// <summary>
-        /// Moves back over Whitespace and LineTerminator tokens so the next reverse peek sees the token
-        /// before them. It stops at the start of the snapshot.
+        /// Moves back over Whitespace and LineTerminator tokens so the next reverse peek sees the
+        /// token before them. It stops at the start of the snapshot.
         /// </summary>
         public static void SkipWhitespaceBackwards(this ITextSnapshotReader reader)
         {
